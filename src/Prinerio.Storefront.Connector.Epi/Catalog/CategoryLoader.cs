@@ -1,0 +1,65 @@
+using Prinerio.Storefront.Connector.Catalog;
+using Prinerio.Storefront.Connector.Epi.Catalog;
+using Prinerio.Storefront.Connector.Settings;
+using EPiServer;
+using EPiServer.Commerce.Catalog.ContentTypes;
+using EPiServer.Core;
+using Mediachase.Commerce.Catalog;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Prinerio.Storefront.Connector.Epi.Catalog
+{
+    public class CategoryLoader<T> : BaseContentLoader<T>, ICategoryLoader<T>
+        where T : NodeContent
+    {
+        private readonly IContentLoader _contentLoader;
+        private readonly ReferenceConverter _referenceConverter;
+        private readonly IChannelConfiguration _channelConfiguration;
+        private readonly ICatalogCodeResolver _catalogCodeResolver;
+
+        public CategoryLoader(IContentLoader contentLoader, ReferenceConverter referenceConverter, IChannelConfiguration channelConfiguration, ICatalogCodeResolver catalogCodeResolver)
+            : base(contentLoader)
+        {
+            if (contentLoader == null)
+            {
+                throw new ArgumentNullException(nameof(contentLoader));
+            }
+
+            if (referenceConverter == null)
+            {
+                throw new ArgumentNullException(nameof(referenceConverter));
+            }
+
+            if (channelConfiguration == null)
+            {
+                throw new ArgumentNullException(nameof(channelConfiguration));
+            }
+
+            if (catalogCodeResolver == null)
+            {
+                throw new ArgumentNullException(nameof(catalogCodeResolver));
+            }
+
+            _contentLoader = contentLoader;
+            _referenceConverter = referenceConverter;
+            _channelConfiguration = channelConfiguration;
+            _catalogCodeResolver = catalogCodeResolver;
+        }
+
+        public IEnumerable<T> LoadAll(ILanguageSelector languageSelector, SortOrder sortOrder)
+        {
+            var nodeLinks = _referenceConverter.GetRootLink();
+
+            var catalog = _contentLoader.GetChildren<CatalogContent>(nodeLinks, languageSelector.Language)
+                .FirstOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
+            if (catalog == null)
+            {
+                throw new CatalogNotFoundException($"Catalog with code \"{_channelConfiguration.StoreId}\" expected, but not found");
+            }
+
+            return GetChildren(catalog.ContentLink, languageSelector, sortOrder);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+namespace Prinerio.Storefront.Connector.Epi.Catalog
+{
+	using EPiServer.Core;
+	using System;
+	using System.Collections.Generic;
+	using System.Globalization;
+	using Prinerio.Storefront.Connector.Common.Catalog;
+
+	public class DecimalPropertyValueConverter: IPropertyValueConverter
+	{
+		private static readonly HashSet<PropertyType> ValidPropertyTypes = new HashSet<PropertyType>
+		{
+			PropertyType.Decimal, PropertyType.Integer
+		};
+
+		private static readonly HashSet<Type> ValidPropertyValueTypeTypes = new HashSet<Type>
+		{
+			typeof (decimal),
+			typeof (decimal?)
+		};
+
+		public bool CanConvert(PropertyType propertyType, object value, PropertyData epiProperty)
+		{
+			return ValidPropertyTypes.Contains(propertyType)
+				   && epiProperty.Type == PropertyDataType.String
+				   && ValidPropertyValueTypeTypes.Contains(epiProperty.PropertyValueType);
+		}
+
+		public object Convert(PropertyType propertyType, object value, PropertyData epiProperty)
+		{
+			return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using System.Collections.Generic;
+using EPiServer.Commerce.Catalog.ContentTypes;
+using EPiServer.Commerce.Catalog.Linking;
+
+namespace Prinerio.Storefront.Connector.Epi.Catalog
+{
+	public class ProductKitToSave<TProductKit> where TProductKit : BundleContent
+	{
+		private readonly TProductKit _bundle;
+		private readonly IReadOnlyCollection<BundleEntry> _bundleEntries;
+		private IReadOnlyCollection<NodeEntryRelation> _categoryRelations;
+
+		public ProductKitToSave(TProductKit bundle, IReadOnlyCollection<BundleEntry> bundleEntries)
+		{
+			_bundle = bundle;
+			_bundleEntries = bundleEntries;
+			_categoryRelations = new List<NodeEntryRelation>();
+		}
+
+		public TProductKit Bundle => _bundle;
+		public IReadOnlyCollection<NodeEntryRelation> CategoryRelations {
+			get => _categoryRelations;
+			set => _categoryRelations = value;
+		}
+
+		public IReadOnlyCollection<BundleEntry> BundleEntries => _bundleEntries;
+	}
+}

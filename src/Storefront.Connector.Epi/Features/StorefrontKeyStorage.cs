@@ -1,0 +1,14 @@
+using EPiServer.Data;
+using EPiServer.Data.Dynamic;
+
+namespace Prinerio.Storefront.Connector.Epi.Features
+{
+    public class StorefrontKeyStorage : IDynamicData
+    {
+        public Identity Id { get; set; }
+
+        public string Key { get; set; }
+
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+
+namespace Prinerio.Storefront.Connector.Epi.Features
+{
+    public interface IKeyValueStorage
+    {
+        string Get(string name);
+
+        Dictionary<string, string> GetAll();
+
+        void Set(string name, string value);
+
+        void ClearAllKeys();
+    }
+}

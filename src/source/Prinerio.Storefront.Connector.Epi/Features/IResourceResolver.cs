@@ -1,0 +1,13 @@
+using System.IO;
+
+namespace Prinerio.Storefront.Connector.Epi.Features
+{
+    public interface IResourceResolver
+    {
+        string AssemblyName { get; }
+
+        bool ResourceExists(string name);
+
+        Stream GetResource(string name);
+    }
+}
