@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public interface IBundleConfiguration
+    {
+        string ProductKitToVariationMapJson { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public interface ICatalogCodeResolver
+    {
+        string ResolveCode(string id);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Prinerio.Storefront.Connector.Catalog
+{
+    public interface IMediaItem
+    {
+        string ContentIdentifier { get; set; }
+
+        string SourceUrl { get; set; }
+    }
+}

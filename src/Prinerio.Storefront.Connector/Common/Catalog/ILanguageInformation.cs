@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace Prinerio.Storefront.Connector.Common.Catalog
+{
+    public interface ILanguageInformation
+    {
+        IReadOnlyCollection<string> Languages { get; }
+
+        string DefaultLanguage { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Prinerio.Storefront.Connector.Common.Catalog
+{
+    public class PriceDeletetionDto : IPriceDeletetionDto
+    {
+        public string ProductCode { get; set; }
+
+        public string VariationCode { get; set; }
+
+        public string PriceCode { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Prinerio.Storefront.Connector.Common.Catalog
+{
+    public class PropertyDto : IPropertyDto
+    {
+        public string KeyName { get; set; }
+
+        public PropertyType PropertyType { get; set; }
+
+        public ILocalizedValue Value { get; set; }
+    }
+}

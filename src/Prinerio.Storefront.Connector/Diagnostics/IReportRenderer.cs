@@ -1,0 +1,9 @@
+using System.IO;
+
+namespace Prinerio.Storefront.Connector.Diagnostics
+{
+    public interface IReportRenderer
+    {
+        void RenderReport(IProfilingItem root, TextWriter writer);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector.Diagnostics
+{
+    public interface IStatusRenderer
+    {
+        void RenderStatus(IProfilingItem profilingItem);
+    }
+}

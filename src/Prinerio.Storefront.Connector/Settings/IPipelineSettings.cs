@@ -1,0 +1,7 @@
+namespace Prinerio.Storefront.Connector.Settings
+{
+    public interface IPipelineSettings
+    {
+        int PagingSize { get; }
+    }
+}
