@@ -1,0 +1,9 @@
+namespace Prinerio.Storefront.Connector.Common.Settings
+{
+    public interface IDatabaseStagingSettings
+    {
+        string ConnectionString { get; }
+        string ProviderName { get; }
+        int? CommandTimeout { get; }
+    }
+}
