@@ -18,6 +18,7 @@ namespace Prinerio.Storefront.Connector.Epi
             configuration.For<Prinerio.Storefront.Connector.Tooling.IStorefrontTool>().Add<StagingTool>();
             configuration.For<Prinerio.Storefront.Connector.Tooling.IStorefrontTool>().Add<StagingVisualizerTool>();
             configuration.For<IStagingVisualizerFactory>().Add<StagingVisualizerFactory>();
+            configuration.For<IKeyValueStorage>().Use<KeyValueStorage>();
 
             configuration.For<ILogMessageBuilder>().Singleton().Use<LogMessageBuilder>();
         }

@@ -7,15 +7,12 @@ using EPiServer.Core;
 using log4net;
 using Mediachase.Commerce.Catalog;
 using Prinerio.Storefront.Connector.Catalog;
-using Prinerio.Storefront.Connector.Catalog.Extensions;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Epi.Extensions;
 using Prinerio.Storefront.Connector.Extensions;
 using Prinerio.Storefront.Connector.Logging;
 using Prinerio.Storefront.Connector.Settings;
 using Prinerio.Storefront.Connector.Common.Catalog;
-using Prinerio.Storefront.Connector.Common.Extensions;
-using Prinerio.Storefront.Connector.Services;
 
 
 namespace Prinerio.Storefront.Connector.Epi.Catalog

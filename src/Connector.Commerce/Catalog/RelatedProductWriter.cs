@@ -4,8 +4,6 @@ using System.Linq;
 using EPiServer.Commerce.Catalog.Linking;
 using Prinerio.Storefront.Connector.Common.Catalog;
 using Prinerio.Storefront.Connector.Diagnostics;
-using Prinerio.Storefront.Connector.Common.Extensions;
-using Prinerio.Storefront.Connector.Services;
 
 namespace Prinerio.Storefront.Connector.Epi.Catalog
 {

@@ -5,11 +5,9 @@ using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Core;
 using Mediachase.Commerce.Catalog;
-using Mediachase.Commerce.Catalog.Managers;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Trace = Prinerio.Storefront.Connector.Diagnostics.Trace;
 
 namespace Prinerio.Storefront.Connector.Epi.Catalog
 {

@@ -44,6 +44,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
             return entry.ContentLink;
         }
 
+        protected override string ResolveCode(TEntryMediaDto entryMediaDto)
+        {
+            return _categoryCodeResolver.ResolveCode(entryMediaDto.ParentRecordId);
+        }
+
         protected override string ResolveCode(TCategory entry)
         {
             return entry.Code;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Epi.Extensions;
-using Prinerio.Storefront.Connector.Epi.Infrastructure;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using Prinerio.Storefront.Connector.Catalog;
 using Prinerio.Storefront.Connector.Common.Catalog;

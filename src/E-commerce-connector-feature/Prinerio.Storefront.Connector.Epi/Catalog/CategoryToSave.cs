@@ -1,6 +1,3 @@
-using Prinerio.Storefront.Connector.Epi.Catalog.Nodes;
-using Prinerio.Storefront.Connector.Epi.Catalog.ProductModels;
-using Prinerio.Storefront.Connector.Epi.Catalog.Products;
 using EPiServer.Commerce.Catalog.ContentTypes;
 
 namespace Prinerio.Storefront.Connector.Epi.Catalog

@@ -2,9 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Common.Catalog;
-using Prinerio.Storefront.Connector.Common.Extensions;
-using Prinerio.Storefront.Connector.Epi.Catalog.ProductModels;
-using Prinerio.Storefront.Connector.Epi.Catalog.Products.CatalogEntryModels;
 using Prinerio.Storefront.Connector.Epi.Extensions;
 using EPiServer.Commerce.Catalog.ContentTypes;
 

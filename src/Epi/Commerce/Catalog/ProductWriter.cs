@@ -10,12 +10,10 @@ using EPiServer.Security;
 using log4net;
 using Mediachase.Commerce.Catalog;
 using Prinerio.Storefront.Connector.Catalog;
-using Prinerio.Storefront.Connector.Common.Extensions;
 using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Epi.Extensions;
 using Prinerio.Storefront.Connector.Extensions;
 using Prinerio.Storefront.Connector.Logging;
-using Prinerio.Storefront.Connector.Services;
 using Prinerio.Storefront.Connector.Common.Catalog;
 
 namespace Prinerio.Storefront.Connector.Epi.Catalog

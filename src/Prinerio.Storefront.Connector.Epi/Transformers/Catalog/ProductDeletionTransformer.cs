@@ -65,7 +65,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
         private IEnumerable<TransformedItem<TProductDeletionDto, EntityToDelete<TProduct, TVariant>>> TransformChunk(IReadOnlyCollection<TProductDeletionDto> deletions)
         {
             var contentReferences = _profilingItem.Monitor(() => GetContentReferences(deletions));
-            var entries = _profilingItem.Monitor(() => _contentRepository.GetItems(contentReferences, _languageSelector.Language).ToArray());
+            var entries = _profilingItem.Monitor(() => _contentRepository.GetItems(contentReferences.Distinct(), _languageSelector.Language).ToArray());
             var products = entries.OfType<TProduct>().ToArray();
             var variations = entries.OfType<TVariant>().ToArray();
             var productsToDeleteBasedOnVariations = _profilingItem.Monitor(() => ProductsToDeleteBasedOnVariations(variations));

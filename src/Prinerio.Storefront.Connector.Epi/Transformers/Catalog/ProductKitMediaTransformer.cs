@@ -25,6 +25,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
             _productKitCodeResolver = productKitCodeResolver;
         }
 
+        protected override string ResolveCode(TEntryMediaDto entryMediaDto)
+        {
+            return _productKitCodeResolver.ResolveCode(entryMediaDto.ParentRecordId);
+        }
+
         protected override string ResolveCode(TProductKit entry)
         {
             return entry.Code;

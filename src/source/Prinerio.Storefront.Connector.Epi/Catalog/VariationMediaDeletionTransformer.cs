@@ -5,7 +5,6 @@ using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Settings;
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
-using EPiServer.Commerce.Catalog.DataAnnotations;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using Mediachase.Commerce.Catalog;

@@ -5,7 +5,6 @@ using Prinerio.Storefront.Connector.Diagnostics;
 using Prinerio.Storefront.Connector.Settings;
 using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
-using EPiServer.Commerce.Catalog.DataAnnotations;
 using EPiServer.Core;
 using EPiServer.DataAbstraction;
 using EPiServer.Web;
@@ -45,6 +44,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 contentIdentifierHasher)
         {
             _variationCodeResolver = variationCodeResolver;
+        }
+
+        protected override string ResolveCode(TEntryMediaDto entryMediaDto)
+        {
+            return _variationCodeResolver.ResolveCode(entryMediaDto.ParentRecordId);
         }
 
         protected override string ResolveCode(TVariation entry)

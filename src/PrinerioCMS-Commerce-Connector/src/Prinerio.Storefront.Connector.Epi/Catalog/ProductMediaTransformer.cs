@@ -46,6 +46,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 			_productCodeResolver = productCodeResolver;
 		}
 
+		protected override string ResolveCode(TEntryMediaDto entryMediaDto)
+		{
+			return _productCodeResolver.ResolveCode(entryMediaDto.ParentRecordId);
+		}
+
 		protected override string ResolveCode(TProduct entry)
 		{
 			return entry.Code;
