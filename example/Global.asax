@@ -1,0 +1,1 @@
+<%@ Application Inherits="Prinerio.Storefront.Example.MvcApplication" Language="C#" %>
