@@ -37,7 +37,7 @@ namespace Prinerio.Storefront.Example
             var container = new Container(c =>
             {
                 c.AddRegistry<EPiServerStandInRegistry>();
-                c.For<IProjectDependencyRegistration>().Use<ProjectDependencyRegistration>();
+                c.For<IProjectDependencyRegistration>().Use<SiteDependencyRegistration>();
             });
 
             var site = new SiteDefinition { Name = "Example", GlobalAssetsRoot = container.GetInstance<InMemoryContentRepository>().GlobalAssetsLink };

@@ -1,3 +1,4 @@
+using System.Web;
 using System.Web.Hosting;
 using Prinerio.Storefront.Connector.Bootstrapper;
 using Prinerio.Storefront.Connector.Epi.Features;
@@ -16,7 +17,12 @@ namespace Prinerio.Storefront.Connector.Epi
             var registration = container.TryGetInstance<IProjectDependencyRegistration>() ?? new ProjectDependencyRegistration();
 
             StorefrontRunner.Initialize(container, registration);
-            HostingEnvironment.RegisterVirtualPathProvider(new StorefrontVirtualPathProvider());
+            // Outside ASP.NET (the job command, the tests) there are no views to serve; on Mono even asking
+            // HostingEnvironment there swaps in the web configuration, which hides the appSettings.
+            if (HttpContext.Current != null)
+            {
+                HostingEnvironment.RegisterVirtualPathProvider(new StorefrontVirtualPathProvider());
+            }
         }
 
         public void Uninitialize(InitializationEngine context)

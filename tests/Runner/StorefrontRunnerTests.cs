@@ -21,6 +21,8 @@ using Xunit;
 namespace Prinerio.Storefront.Connector.Tests.Runner
 {
     // Module "Catalog": pipeline "Stores" over Store documents, then step "Tree"; languages en,sv and store1 from App.config.
+    // In the collection of the job tests, which start the licence server on the same port.
+    [Collection("ServiceLocator")]
     public class StorefrontRunnerTests : IDisposable
     {
         private readonly StagingDatabase _database = new StagingDatabase();
