@@ -54,7 +54,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
             var targetVariationsDictionary = item.Target.Variations.ToDictionary(x => x.Code, StringComparer.OrdinalIgnoreCase);
             foreach (var variation in item.Source.Variations)
             {
-                var targetVariation = targetVariationsDictionary.GetValueOrDefault(_variationCodeResolver.ResolveCode(variation.DistinctProductVariantId));
+                var targetVariation = targetVariationsDictionary.GetValueOrDefault(_variationCodeResolver.ResolveCode(variation.RecordId));
                 if (targetVariation != null)
                 {
                     PatchVariation(targetVariation, variation);
