@@ -10,7 +10,7 @@ namespace EPiServer.Core
     {
         private static readonly ConcurrentDictionary<Type, PropertyDataCollection> Properties = new ConcurrentDictionary<Type, PropertyDataCollection>();
 
-        public ContentReference ContentLink { get; set; }
+        public ContentReference ContentLink { get; set; } = ContentReference.EmptyReference;
 
         public ContentReference ParentLink { get; set; }
 
