@@ -48,7 +48,7 @@ ORDER BY s.[Set], s.[Id]";
                 Fallback<IVariationCodeResolver, CodeResolver>(x);
                 Fallback<IVariationNameFormatter, VariationNameFormatter>(x);
                 Fallback<ISerializer, NewtonsoftSerializer>(x);
-                Fallback<IMediaDownloader, HttpMediaDownloader>(x);
+                x.For<IMediaDownloader>().Add<HttpMediaDownloader>();
                 Fallback<IMediaStorage, TempFolderMediaStorage>(x);
                 Fallback<IContentIdentifierHasher, Sha256ContentIdentifierHasher>(x);
                 Fallback<IReportRenderer, TextReportRenderer>(x);
