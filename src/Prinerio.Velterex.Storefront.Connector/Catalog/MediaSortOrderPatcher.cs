@@ -20,7 +20,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 if (transformedItem.Target.MediaToUpdate.Any(x => x.SortOrder != null)
                     && transformedItem.Target.Entry.CommerceMediaCollection.Any())
                 {
-                    SortMedia(transformedItem.Target.Entry, transformedItem.Target.MediaToUpdate);
+                    SortMedia(transformedItem.Target.Entry, transformedItem.Target.MediaToUpdate.Where(x => x.SortOrder != null));
                 }
 
                 yield return transformedItem;
