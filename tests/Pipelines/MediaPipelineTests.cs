@@ -43,7 +43,7 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
                 new CategoryNodeDto { RecordId = "c1", Name = "Shoes" }, new CategoryNodeDto { RecordId = "c2", Name = "Boots", ParentCategory = "c1" }
             } });
             _site.Stage(StagingType.Product, new ProductDto { ProductId = "p1", ProductName = "Boot", CategoryId = "c2",
-                Variations = new List<IVariationDto> { new VariationDto { RecordId = "v1", DistinctProductVariantId = "v1" } } });
+                Variations = new List<IVariationDto> { new VariationDto { RecordId = "v1" } } });
             _site.Stage(StagingType.ProductKit, new ProductKitDto { ProductKitId = "k1", ProductKitName = "Kit", CategoryId = "c1",
                 ProductKitGroups = new List<IProductKitGroup> { new ProductKitGroup { GroupName = "g", RecordIds = new[] { "v1" } } } });
         }

@@ -26,7 +26,7 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
             _site.Stage(StagingType.Store, new StoreDto { StoreId = "store1" });
             _site.Stage(StagingType.CategoryTree, new CategoryTreeDto { Categories = new List<ICategoryNodeDto> { new CategoryNodeDto { RecordId = "c1", Name = "Shirts" } } });
             _site.Stage(StagingType.Product, new ProductDto { ProductId = "p1", ProductName = "Shirt", CategoryId = "c1", Variations = new List<IVariationDto> {
-                new VariationDto { RecordId = "v1", DistinctProductVariantId = "v1" }, new VariationDto { RecordId = "v2", DistinctProductVariantId = "v2" } } });
+                new VariationDto { RecordId = "v1" }, new VariationDto { RecordId = "v2" } } });
         }
 
         public void Dispose() => _site.Dispose();

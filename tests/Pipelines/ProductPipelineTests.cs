@@ -21,9 +21,9 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
         private const string Shirt = "{'ProductId':'p1','ProductName':'Shirt','CategoryId':'c1','Categories':['c2','c9']," +
             "'Properties':[{'KeyName':'Brand','PropertyType':'Text','Value':{'en':'Acme'}},{'KeyName':'LaunchDate','PropertyType':'DateTime','Value':{'en':'2021-03-04'}}," +
             "{'KeyName':'IsDiscontinued','PropertyType':'YesNo','Value':{'sv':'1'}}],'Variations':[" +
-            "{'RecordId':'v1','DistinctProductVariantId':'d1','Color':'Red','Size':'M','Style':'Slim','Configuration':'A'," +
+            "{'RecordId':'v1','Color':'Red','Size':'M','Style':'Slim','Configuration':'A'," +
             "'Properties':[{'KeyName':'Weight','PropertyType':'Decimal','Value':{'en':'2.5'}},{'KeyName':'MinQuantity','PropertyType':'Integer','Value':{'en':3}}]}," +
-            "{'RecordId':'v2','DistinctProductVariantId':'d2','Color':'Blue'}]}";
+            "{'RecordId':'v2','Color':'Blue'}]}";
 
         private const string Cap = "{'ProductId':'p2','ProductName':'Cap','CategoryId':'c2','Variations':[{'RecordId':'v3','Color':'Black'}]}";
 
@@ -55,7 +55,7 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
             var finder = _site.Container.GetInstance<ProductVariationFinder>();
             Assert.Equal(new[] { Link("v1"), Link("v2") }, finder.GetVariations(product));
 
-            Stage(StagingType.Product, Shirt.Replace("'Shirt'", "'Tee'").Replace(",{'RecordId':'v2','DistinctProductVariantId':'d2','Color':'Blue'}", ""), 2);
+            Stage(StagingType.Product, Shirt.Replace("'Shirt'", "'Tee'").Replace(",{'RecordId':'v2','Color':'Blue'}", ""), 2);
             Run("Products");
 
             Assert.Equal("Tee", Get<SiteProduct>("p1").Name);

@@ -6,8 +6,6 @@ namespace Prinerio.Storefront.Connector.Common.Catalog
     {
         string RecordId { get; }
 
-        string DistinctProductVariantId { get; }
-
         string Color { get; }
 
         string Size { get; }

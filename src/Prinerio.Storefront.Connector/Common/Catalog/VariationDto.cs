@@ -6,8 +6,6 @@ namespace Prinerio.Storefront.Connector.Common.Catalog
     {
         public string RecordId { get; set; }
 
-        public string DistinctProductVariantId { get; set; }
-
         public string Color { get; set; }
 
         public string Size { get; set; }
