@@ -3,7 +3,6 @@ using System.Linq;
 using EPiServer.Commerce.Catalog.Linking;
 using EPiServer.Core;
 
-
 namespace Prinerio.Storefront.Connector.Epi.Catalog
 {
 	public partial class RelatedProductTransformer<TRelatedProductDto>
