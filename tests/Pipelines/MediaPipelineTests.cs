@@ -97,6 +97,19 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
         }
 
         [Fact]
+        public void A_staged_sort_order_past_the_end_of_the_current_media_puts_the_media_last_and_new_media_take_their_staged_place()
+        {
+            _site.Stage(StagingType.ProductMedia, Media("p1", false, File("chair-front.jpg", order: 0, id: "front-v1")));
+            _site.RunModule();
+            _site.Stage(StagingType.ProductMedia, Media("p1", false, File("chair-side.jpg", "image", "gallery", 0, id: "side-v2"), File("chair-front.jpg", order: 1, id: "front-v1")), 2);
+            _site.RunModule();
+
+            Assert.Equal(new[] { "chair-side.jpg image gallery 0", "chair-front.jpg  default 1" }, Get<SiteProduct>("p1").CommerceMediaCollection.OrderBy(x => x.SortOrder)
+                .Select(x => $"{Repository.Get<SiteMedia>(x.AssetLink).Name} {x.AssetType} {x.GroupName} {x.SortOrder}"));
+            Assert.Equal(2, _site.Container.GetInstance<IStagingMigrationService>().GetCountFromTables().TotalModuleSetsProcessed);
+        }
+
+        [Fact]
         public void Media_that_cannot_be_downloaded_and_media_of_unknown_owners_are_skipped()
         {
             _site.Stage(StagingType.ProductMedia, Media("p1", false, File("a.jpg"), new MediaDto { Url = _url + "gone.jpg" }));

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Prinerio.Storefront.Connector.Common.Catalog;
@@ -43,7 +44,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                     if (mediaItem.SortOrder != null)
                     {
                         commerceMediaItem.SortOrder = mediaItem.SortOrder.Value;
-                        sortArray[commerceMediaItem.SortOrder] = commerceMediaItem;
+                        sortArray[Math.Min(commerceMediaItem.SortOrder, sortArray.Length - 1)] = commerceMediaItem;
                     }
                 }
 
