@@ -113,7 +113,7 @@ ORDER BY s.[Set], s.[Id]";
                     {
                         moduleContainer.Configure(x =>
                         {
-                            registration.RegisterDependenciesInModuleContainer(new RegistrationContext(x, moduleName));
+                            registration.RegisterDependenciesInModuleContainer(new RegistrationContext(x));
                             x.For<ModuleSet>().Use(set);
                         });
 

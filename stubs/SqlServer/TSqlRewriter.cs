@@ -1,7 +1,7 @@
 // Part of the SQL Server stand-in: rewrites the T-SQL batches this project sends into SQLite.
 // Supported: IF <condition> BEGIN ... END (the condition is evaluated on the database, the body kept or dropped),
 // OBJECT_ID(N'[schema].[Table]', N'U') and SCHEMA_ID(N'schema') read from SQLite's catalog, statements without ';'
-// split, SELECT [DISTINCT] TOP (n) -> LIMIT n, DATALENGTH(x) (bytes of NVARCHAR), GETUTCDATE(), SCOPE_IDENTITY(),
+// split, SELECT [DISTINCT] TOP (n) -> LIMIT n, DATALENGTH(x) (bytes of NVARCHAR), GETUTCDATE(),
 // INT IDENTITY(1,1) ... PRIMARY KEY -> INTEGER ... PRIMARY KEY AUTOINCREMENT, (MAX) lengths, N'' literals.
 using System;
 using System.Collections.Generic;
@@ -14,7 +14,7 @@ namespace SqlServerStandIn
     internal static class TSqlRewriter
     {
         private static readonly Regex Tokens = new Regex(@"\s+|--[^\n]*|/\*.*?\*/|[Nn]?'(?:[^']|'')*'|\[[^\]]*\]|""[^""]*""|[@#\w]+|\S", RegexOptions.Singleline);
-        private static readonly string[] StatementStarts = { "SELECT", "INSERT", "UPDATE", "DELETE", "CREATE", "DROP", "ALTER" };
+        private static readonly string[] StatementStarts = { "SELECT", "INSERT", "DELETE", "CREATE", "DROP" };
 
         public static string Rewrite(string sql, Func<string, bool> isTrue)
         {
@@ -40,11 +40,6 @@ namespace SqlServerStandIn
                 else if (word == "GETUTCDATE")
                 {
                     result.Add("(strftime('%Y-%m-%d %H:%M:%f', 'now'))");
-                    i += 2;
-                }
-                else if (word == "SCOPE_IDENTITY")
-                {
-                    result.Add("last_insert_rowid()");
                     i += 2;
                 }
                 else if (word == "DATALENGTH")
@@ -160,10 +155,7 @@ namespace SqlServerStandIn
             {
                 return false;
             }
-            var previous = current[current.Count - 1];
-            return !Is(token, "SELECT")
-                || !(new[] { "UNION", "ALL", "EXCEPT", "INTERSECT" }.Any(s => Is(s, previous))
-                    || Is(current[0], "INSERT") && !current.Any(x => Is(x, "VALUES") || Is(x, "SELECT")));
+            return !Is(token, "SELECT") || !(Is(current[0], "INSERT") && !current.Any(x => Is(x, "VALUES") || Is(x, "SELECT")));
         }
 
         private static List<string> Limit(List<string> s)

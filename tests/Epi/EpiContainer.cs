@@ -15,7 +15,7 @@ namespace Prinerio.Storefront.Connector.Tests.Epi
             {
                 c.AddRegistry<EPiServerStandInRegistry>();
                 registration.RegisterDependenciesInGlobalContainer(c);
-                registration.RegisterDependenciesInModuleContainer(new RegistrationContext(c, "Catalog"));
+                registration.RegisterDependenciesInModuleContainer(new RegistrationContext(c));
             });
         }
     }

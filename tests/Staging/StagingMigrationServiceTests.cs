@@ -41,9 +41,6 @@ INSERT INTO [storefront].[ModuleSetProcesses] ([ModuleSetId], [ModuleName]) SELE
                 Assert.True(engine.Down(migration.Id));
                 Assert.False(service.TablesExistCheck());
                 Assert.Null(service.GetCountFromTables());
-
-                service.CreateTables();
-                Assert.True(service.TablesExistCheck());
             }
         }
 

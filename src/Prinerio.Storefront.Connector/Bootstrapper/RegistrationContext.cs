@@ -5,14 +5,11 @@ namespace Prinerio.Storefront.Connector.Bootstrapper
 {
     public class RegistrationContext
     {
-        public RegistrationContext(ConfigurationExpression configurationExpression, string moduleName)
+        public RegistrationContext(ConfigurationExpression configurationExpression)
         {
             ConfigurationExpression = configurationExpression ?? throw new ArgumentNullException(nameof(configurationExpression));
-            ModuleName = moduleName ?? throw new ArgumentNullException(nameof(moduleName));
         }
 
         public ConfigurationExpression ConfigurationExpression { get; }
-
-        public string ModuleName { get; }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for EPiServer CMS (EPiServer.Scheduler.ScheduledJobBase): a scheduled job; keeps its last status for the host.
+// Stand-in for EPiServer CMS (EPiServer.Scheduler.ScheduledJobBase): a scheduled job; reports its status to the host.
 using System;
 
 namespace EPiServer.Scheduler
@@ -7,13 +7,10 @@ namespace EPiServer.Scheduler
     {
         public event Action<string> StatusChanged;
 
-        public string LastStatus { get; private set; }
-
         public abstract string Execute();
 
         protected void OnStatusChanged(string statusMessage)
         {
-            LastStatus = statusMessage;
             StatusChanged?.Invoke(statusMessage);
         }
     }

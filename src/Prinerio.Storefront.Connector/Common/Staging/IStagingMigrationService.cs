@@ -7,6 +7,5 @@ namespace Prinerio.Storefront.Connector.Common.Staging
         bool TablesExistCheck();
         void EmptyTables();
         void ClearProcessedTables();
-        void CreateTables();
     }
 }

@@ -53,8 +53,6 @@ DELETE FROM [storefront].[StagingDocuments]");
 DELETE FROM [storefront].[ModuleSetProcesses]
 DELETE FROM [storefront].[StagingDocumentProcesses]");
 
-        public void CreateTables() => Execute(StagingSchema.CreateTables);
-
         private void Execute(string sql)
         {
             using (var connection = Open())
