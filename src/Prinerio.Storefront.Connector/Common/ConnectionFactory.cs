@@ -18,8 +18,17 @@ namespace Prinerio.Storefront.Connector.Common
         public IDbConnection CreateAndOpen(string connectionString)
         {
             var connection = DbProviderFactories.GetFactory(_settings.ProviderName).CreateConnection();
-            connection.ConnectionString = connectionString;
-            connection.Open();
+            try
+            {
+                connection.ConnectionString = connectionString;
+                connection.Open();
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
+
             return connection;
         }
     }

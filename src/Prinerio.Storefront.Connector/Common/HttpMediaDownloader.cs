@@ -42,6 +42,11 @@ namespace Prinerio.Storefront.Connector.Common
                 _log.Warn($"Could not download media {url}: {e.Message}");
                 return null;
             }
+            catch
+            {
+                File.Delete(path);
+                throw;
+            }
         }
     }
 }

@@ -34,7 +34,10 @@ namespace Prinerio.Storefront.Connector.Extensions
         public static IEnumerable<T> Distinct<T, TKey>(this IEnumerable<T> source, Func<T, TKey> keySelector)
         {
             var seen = new HashSet<TKey>();
-            return source.Where(x => seen.Add(keySelector(x)));
+            foreach (var item in source.Where(x => seen.Add(keySelector(x))))
+            {
+                yield return item;
+            }
         }
 
         public static void RemoveWhere<T>(this ICollection<T> source, Func<T, bool> predicate)
