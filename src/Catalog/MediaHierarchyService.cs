@@ -99,11 +99,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 newContentFolder = CreateContentFolder(categoryTree, contentFolderParent);
             }
 
-            categoryToContentFolder.Add(categoryTree.ContentLink, contentFolderTree?.ContentLink ?? newContentFolder.ContentLink);
+            categoryToContentFolder.Add(categoryTree.ContentLink, newContentFolder?.ContentLink ?? contentFolderTree.ContentLink);
 
             foreach (var child in categoryTree.Children)
             {
-                var parent = contentFolderTree?.ContentLink ?? newContentFolder.ContentLink;
+                var parent = newContentFolder?.ContentLink ?? contentFolderTree.ContentLink;
                 var matchingFolder = contentFolderTree?.Children
                     ?.FirstOrDefault(x => x.RouteSegment.Equals(child.RouteSegment, StringComparison.OrdinalIgnoreCase));
 

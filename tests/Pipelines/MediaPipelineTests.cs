@@ -9,6 +9,8 @@ using EPiServer;
 using EPiServer.Commerce.Catalog.ContentTypes;
 using EPiServer.Commerce.SpecializedProperties;
 using EPiServer.Core;
+using EPiServer.DataAccess;
+using EPiServer.Security;
 using Mediachase.Commerce.Catalog;
 using Prinerio.Storefront.Connector.Common.Catalog;
 using Prinerio.Storefront.Connector.Common.Staging;
@@ -68,7 +70,7 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
             var shoes = Folder(Folder(Repository.GlobalAssetsLink, "store1"), "Shoes");
             var boots = Folder(shoes, "Boots");
             var product = Get<SiteProduct>("p1").CommerceMediaCollection;
-            Assert.Equal(new[] { "a.jpg image gallery 1", "b.jpg  default 0" }, product.OrderBy(x => x.AssetLink.ID).Select(x => $"{File(x, boots).Name} {x.AssetType} {x.GroupName} {x.SortOrder}"));
+            Assert.Equal(new[] { "a.jpg image gallery 1", "b.jpg  gallery 0" }, product.OrderBy(x => x.AssetLink.ID).Select(x => $"{File(x, boots).Name} {x.AssetType} {x.GroupName} {x.SortOrder}"));
             Assert.Equal("Side view", File(product.First(), boots).AltText);
             Assert.Equal("c.jpg", File(Get<SiteVariation>("v1").CommerceMediaCollection.Single(), boots).Name);
             Assert.Equal("d.jpg", File(Get<SiteCategory>("c2").CommerceMediaCollection.Single(), boots).Name);
@@ -107,6 +109,39 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
             Assert.Equal(new[] { "chair-side.jpg image gallery 0", "chair-front.jpg  default 1" }, Get<SiteProduct>("p1").CommerceMediaCollection.OrderBy(x => x.SortOrder)
                 .Select(x => $"{Repository.Get<SiteMedia>(x.AssetLink).Name} {x.AssetType} {x.GroupName} {x.SortOrder}"));
             Assert.Equal(2, _site.Container.GetInstance<IStagingMigrationService>().GetCountFromTables().TotalModuleSetsProcessed);
+        }
+
+        [Fact]
+        public void The_staged_sort_orders_of_several_media_all_hold_and_the_other_media_fill_the_free_places()
+        {
+            _site.Stage(StagingType.ProductMedia, Media("p1", false, File("a.jpg", id: "1"), File("b.jpg", id: "1"), File("c.jpg", id: "1")));
+            _site.RunModule();
+            _site.Stage(StagingType.ProductMedia, Media("p1", false, File("a.jpg", order: 2, id: "1"), File("b.jpg", order: 0, id: "1"), File("c.jpg", id: "1")), 2);
+            _site.RunModule();
+
+            Assert.Equal(new[] { "b.jpg 0", "c.jpg 1", "a.jpg 2" }, Get<SiteProduct>("p1").CommerceMediaCollection.OrderBy(x => x.SortOrder)
+                .Select(x => $"{Repository.Get<SiteMedia>(x.AssetLink).Name} {x.SortOrder}"));
+        }
+
+        [Fact]
+        public void A_new_root_folder_made_when_the_catalogs_url_segment_no_longer_matches_takes_the_new_category_folders()
+        {
+            _site.RunModule();
+            var root = Repository.GetChildren<ContentFolder>(Repository.GlobalAssetsLink, null).Single();
+            root.RouteSegment = "renamed";
+            Repository.Save(root, SaveAction.Publish, AccessLevel.NoAccess);
+            _site.Stage(StagingType.CategoryTree, new CategoryTreeDto { Categories = new List<ICategoryNodeDto>
+            {
+                new CategoryNodeDto { RecordId = "c1", Name = "Shoes" }, new CategoryNodeDto { RecordId = "c2", Name = "Boots", ParentCategory = "c1" },
+                new CategoryNodeDto { RecordId = "c3", Name = "Hats" }
+            } }, 2);
+            _site.RunModule();
+
+            // Made once a language: the old root is still the one found by name.
+            var roots = Repository.GetChildren<ContentFolder>(Repository.GlobalAssetsLink, null).ToLookup(x => x.RouteSegment, x => x.ContentLink);
+            Assert.Equal(new[] { "Shoes" }, Repository.GetChildren<ContentFolder>(roots["renamed"].Single(), null).Select(x => x.Name));
+            Assert.NotEmpty(roots["store1"]);
+            Assert.All(roots["store1"], x => Assert.Equal(new[] { "Hats" }, Repository.GetChildren<ContentFolder>(x, null).Select(y => y.Name)));
         }
 
         [Fact]

@@ -47,12 +47,24 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
             Assert.Equal(CustomerPricing.PriceType.UserName, first[2].CustomerPricing.PriceTypeId);
 
             _saved.Prices.Clear();
-            _site.Stage(StagingType.PriceSet, Set("v1", false, P("AllCustomers", "", 12, "USD"), P("PriceGroup", "VIP", 8, "EUR"), P("PriceGroup", "Staff", 6, "USD")), 2);
+            _site.Stage(StagingType.PriceSet, Set("v1", false, P("AllCustomers", "", 12, "USD"), P("PriceGroup", "VIP", 8, "EUR", ",\"MinQuantity\":5"), P("PriceGroup", "Staff", 6, "USD")), 2);
             Run();
 
             Assert.Equal(new[] { ":12 USD", "VIP:8 EUR", "Staff:6 USD" }, Prices("v1").Select(Text));
             Assert.Equal(new[] { first[0].PriceValueId, first[1].PriceValueId }, Prices("v1").Take(2).Select(x => x.PriceValueId));
             Assert.Equal(new[] { "Staff:6 USD", ":12 USD" }, _saved.Prices.Select(Text));
+        }
+
+        [Fact]
+        public void Prices_with_one_price_code_in_other_currencies_or_quantities_are_added_beside_it()
+        {
+            _site.Stage(StagingType.PriceSet, Set("v1", false, P("PriceGroup", "VIP", 8, "USD")));
+            _site.Stage(StagingType.PriceSet, Set("v1", false, P("PriceGroup", "VIP", 8, "USD"), P("PriceGroup", "VIP", 9, "EUR"),
+                P("PriceGroup", "VIP", 7, "USD", ",\"MinQuantity\":10"), P("UserName", "VIP", 6, "USD")), 2);
+            Run();
+
+            Assert.Equal(new[] { "VIP:8 USD", "VIP:9 EUR", "VIP:7 USD", "VIP:6 USD" }, Prices("v1").Select(Text));
+            Assert.Equal(4, _saved.Prices.Count);
         }
 
         [Fact]

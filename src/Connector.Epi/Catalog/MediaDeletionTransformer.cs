@@ -109,16 +109,17 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
             var media =
                 _contentRepository
-                    .GetItems(entriesWithContentReference.SelectMany(x => x.Value), _languageSelector.Language)
+                    .GetItems(entriesWithContentReference.SelectMany(x => x.Value).Distinct(), _languageSelector.Language)
                     .OfType<TMedia>();
 
             foreach (var item in media)
             {
-                var entryContentReference = entriesWithContentReference.FirstOrDefault(x => x.Value.Contains(item.ContentLink));
+                foreach (var entryContentReference in entriesWithContentReference.Where(x => x.Value.Contains(item.ContentLink)))
+                {
+                    var entryToMediaItem = entryToMediaItems.FirstOrDefault(x => x.Key.ContentLink.CompareToIgnoreWorkID(entryContentReference.Key.ContentLink));
 
-                var entryToMediaItem = entryToMediaItems.FirstOrDefault(x => x.Key.ContentLink.CompareToIgnoreWorkID(entryContentReference.Key.ContentLink));
-
-                entryToMediaItem.Value.Add(item);
+                    entryToMediaItem.Value.Add(item);
+                }
             }
 
             return entryToMediaItems;

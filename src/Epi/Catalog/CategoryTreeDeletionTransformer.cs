@@ -59,7 +59,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
                 if (!codesToKeep.Any())
                 {
-                    break;
+                    continue;
                 }
 
                 yield return profilingItem.MonitorStep(

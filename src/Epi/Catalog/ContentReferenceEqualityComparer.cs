@@ -17,7 +17,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         public int GetHashCode(ContentReference obj)
         {
-            return obj.GetHashCode();
+            return obj.ID;
         }
     }
 }

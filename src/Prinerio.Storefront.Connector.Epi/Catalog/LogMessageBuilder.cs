@@ -44,7 +44,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 				throw new ArgumentNullException(nameof(contentReference));
 			}
 
-			return string.Format("Content of type [{0}] with Content Reference [{1}] deleted", GetTypeName(typeof(T)), contentReference);
+			return string.Format("Content of type [{0}] with Content Reference [{1}] deleted", typeof(T).Name, contentReference);
 		}
 
 		private static string GetCode(IContent contentBase)

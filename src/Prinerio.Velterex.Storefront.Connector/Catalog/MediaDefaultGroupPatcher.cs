@@ -20,7 +20,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 {
                     foreach (var mediaItem in transformedItem.Target.MediaToAdd.Concat(transformedItem.Target.MediaToUpdate))
                     {
-                        if (string.IsNullOrEmpty(mediaItem.AssetType))
+                        if (string.IsNullOrEmpty(mediaItem.GroupName))
                         {
                             mediaItem.GroupName = "default";
                         }

@@ -30,9 +30,9 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         private void SortMedia(TEntry entry, IEnumerable<MediaAndFile<TMedia>> mediaItems)
         {
+            var sortArray = new CommerceMedia[entry.CommerceMediaCollection.Count];
             foreach (var mediaItem in mediaItems)
             {
-                var sortArray = new CommerceMedia[entry.CommerceMediaCollection.Count];
                 var contentReference = mediaItem.Media.ContentLink;
 
                 var commerceMediaItem = entry.CommerceMediaCollection.FirstOrDefault(x => x.AssetLink.CompareToIgnoreWorkID(contentReference));
@@ -47,19 +47,19 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                         sortArray[Math.Min(commerceMediaItem.SortOrder, sortArray.Length - 1)] = commerceMediaItem;
                     }
                 }
+            }
 
-                var startAt = 0;
-                foreach (var media in entry.CommerceMediaCollection.Where(x => !x.AssetLink.CompareToIgnoreWorkID(contentReference)))
-                {
-                    while (sortArray[startAt] != null)
-                        startAt++;
-                    sortArray[startAt++] = media;
-                }
+            var startAt = 0;
+            foreach (var media in entry.CommerceMediaCollection.Where(x => !sortArray.Contains(x)))
+            {
+                while (sortArray[startAt] != null)
+                    startAt++;
+                sortArray[startAt++] = media;
+            }
 
-                for (var i = 0; i < sortArray.Length; i++)
-                {
-                    sortArray[i].SortOrder = i;
-                }
+            for (var i = 0; i < sortArray.Length; i++)
+            {
+                sortArray[i].SortOrder = i;
             }
         }
     }

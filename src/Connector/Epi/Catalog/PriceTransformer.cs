@@ -110,7 +110,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         protected virtual bool IsPriceRuleMatching(IPriceDetailValue existingPrice, IPriceDetailValue newPrice)
         {
-            return existingPrice.CustomerPricing.PriceCode == newPrice.CustomerPricing.PriceCode;
+            return existingPrice.CustomerPricing.PriceCode == newPrice.CustomerPricing.PriceCode
+                && existingPrice.CustomerPricing.PriceTypeId == newPrice.CustomerPricing.PriceTypeId
+                && existingPrice.MarketId == newPrice.MarketId
+                && existingPrice.UnitPrice.Currency.Equals(newPrice.UnitPrice.Currency)
+                && existingPrice.MinQuantity == newPrice.MinQuantity;
         }
 
         protected virtual bool IsPriceUnchanged(IPriceDetailValue existingPrice, IPriceDetailValue newPrice)

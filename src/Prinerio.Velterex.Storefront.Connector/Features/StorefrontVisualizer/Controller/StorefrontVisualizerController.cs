@@ -36,6 +36,10 @@ namespace Prinerio.Storefront.Connector.Epi.Features.StorefrontVisualizer.Contro
         public ActionResult Document(int id)
         {
             var documentViewModel = _stagingVisualizerFactory.DocumentSummary(id);
+            if (documentViewModel == null)
+            {
+                return HttpNotFound();
+            }
 
             var documentWrapperViewModel = new DocumentWrapperViewModel
             {

@@ -199,7 +199,12 @@ END",
 new { id },
 commandTimeout: _databaseStagingSettings.CommandTimeout);
 
-                var result = reader.Read<DocumentViewModel>().Single();
+                var result = reader.Read<DocumentViewModel>().SingleOrDefault();
+                if (result == null)
+                {
+                    return null;
+                }
+
                 result.ProcessedBy = reader.Read<string>().ToArray();
                 return result;
             }

@@ -27,6 +27,7 @@ namespace Prinerio.Storefront.Connector.Epi.Features.StorefrontTool.Controllers
         }
 
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Execute(Guid id, string tab, string customData)
         {
             var activity = _storefrontTools.SelectMany(x => x.Activities()).SingleOrDefault(x => x.Id.Equals(id)) ?? _storefrontTools.SelectMany(x => x.Rows()).SelectMany(y => y.Columns.Where(z => z.Activity != null).Select(z => z.Activity)).FirstOrDefault(x => x.Id.Equals(id));
