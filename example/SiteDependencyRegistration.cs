@@ -82,8 +82,8 @@ namespace Prinerio.Storefront.Example
             return module
                 .AddPipeline<PriceSetDto, PricesToSave>("Prices", StagingType.PriceSet,
                     typeof(PriceTransformer<PriceSetDto>), typeof(PriceWriter<PriceSetDto>))
-                .AddPipeline<PriceDeletetionDto, PriceToDelete>("Price deletions", StagingType.PriceDeletion,
-                    typeof(PriceDeletionTransformer<PriceDeletetionDto>), typeof(PriceDeletionWriter<PriceDeletetionDto>))
+                .AddPipeline<PriceDeletionDto, PriceToDelete>("Price deletions", StagingType.PriceDeletion,
+                    typeof(PriceDeletionTransformer<PriceDeletionDto>), typeof(PriceDeletionWriter<PriceDeletionDto>))
                 .AddPipeline<RelatedProductDto, RelatedProductToSave>("Related products", StagingType.RelatedProduct,
                     typeof(RelatedProductTransformer<RelatedProductDto>), typeof(RelatedProductWriter<RelatedProductDto>));
         }

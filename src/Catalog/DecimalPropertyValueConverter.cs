@@ -13,7 +13,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 			PropertyType.Decimal, PropertyType.Integer
 		};
 
-		private static readonly HashSet<Type> ValidPropertyValueTypeTypes = new HashSet<Type>
+		private static readonly HashSet<Type> ValidPropertyValueTypes = new HashSet<Type>
 		{
 			typeof (decimal),
 			typeof (decimal?)
@@ -23,7 +23,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 		{
 			return ValidPropertyTypes.Contains(propertyType)
 				   && epiProperty.Type == PropertyDataType.String
-				   && ValidPropertyValueTypeTypes.Contains(epiProperty.PropertyValueType);
+				   && ValidPropertyValueTypes.Contains(epiProperty.PropertyValueType);
 		}
 
 		public object Convert(PropertyType propertyType, object value, PropertyData epiProperty)

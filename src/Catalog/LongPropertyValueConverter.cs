@@ -8,7 +8,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
 	public class LongPropertyValueConverter: IPropertyValueConverter
 	{
-		private static readonly HashSet<Type> ValidPropertyValueTypeTypes = new HashSet<Type>
+		private static readonly HashSet<Type> ValidPropertyValueTypes = new HashSet<Type>
 		{
 			typeof(decimal),
 			typeof(decimal?)
@@ -19,7 +19,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 		{
 			return propertyType == PropertyType.Long
 				   && epiProperty.Type == PropertyDataType.String
-				   && ValidPropertyValueTypeTypes.Contains(epiProperty.PropertyValueType);
+				   && ValidPropertyValueTypes.Contains(epiProperty.PropertyValueType);
 		}
 
 		public object Convert(PropertyType propertyType, object value, PropertyData epiProperty)

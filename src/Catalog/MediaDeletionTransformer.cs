@@ -53,10 +53,10 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 _profilingItem = profilingItem;
             });
 
-            return items.ToChunks(_pipelineSettings.PagingSize).SelectMany(TransfromChunk);
+            return items.ToChunks(_pipelineSettings.PagingSize).SelectMany(TransformChunk);
         }
 
-        private IEnumerable<TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>> TransfromChunk(
+        private IEnumerable<TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>> TransformChunk(
             IEnumerable<TMediaDeletion> items)
         {
             var entries = _profilingItem.Monitor(() => GetEntries(items));

@@ -12,7 +12,7 @@ using Prinerio.Storefront.Connector.Catalog;
 namespace Prinerio.Storefront.Connector.Epi.Catalog
 {
     public partial class PriceDeletionTransformer<TPriceDeletionDto> : ITransformer<TPriceDeletionDto, PriceToDelete>
-        where TPriceDeletionDto : IPriceDeletetionDto
+        where TPriceDeletionDto : IPriceDeletionDto
     {
         private readonly IProductCodeResolver _productCodeResolver;
         private readonly IPipelineSettings _pipelineSettings;

@@ -11,7 +11,7 @@ using System.Linq;
 namespace Prinerio.Storefront.Connector.Epi.Catalog
 {
     public class PriceDeletionWriter<TPriceDeletionDto> : IWriter<TPriceDeletionDto, PriceToDelete>
-        where TPriceDeletionDto : IPriceDeletetionDto
+        where TPriceDeletionDto : IPriceDeletionDto
     {
         private readonly IPriceDetailService _priceDetailService;
         private readonly IPipelineSettings _pipelineSettings;

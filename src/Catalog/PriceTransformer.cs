@@ -35,7 +35,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
         private IReadOnlyCollection<IMarket> _markets;
 
         /// <summary>
-        /// Transform:or for prices.
+        /// Transformer for prices.
         /// </summary>
         /// <param name="pipelineSettings">Pipeline settings.</param>
         /// <param name="variationCodeResolver">Code resolver for variations.</param>

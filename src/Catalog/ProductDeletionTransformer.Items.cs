@@ -7,7 +7,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 {
     public partial class ProductDeletionTransformer<TProductDeletionDto, TProduct, TVariant>
     {
-        private TransformedItem<TProductDeletionDto, EntityToDelete<TProduct, TVariant>> GetTranformedItemForProduct(TProductDeletionDto deletion, Dictionary<string, TProduct> productsByCode)
+        private TransformedItem<TProductDeletionDto, EntityToDelete<TProduct, TVariant>> GetTransformedItemForProduct(TProductDeletionDto deletion, Dictionary<string, TProduct> productsByCode)
         {
             var product = productsByCode.GetValueOrDefault(_productCodeResolver.ResolveCode(deletion.Code));
 

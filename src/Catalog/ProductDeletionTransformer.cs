@@ -74,7 +74,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
             var variationsByCode = variations.ToDictionary(x => x.Code);
             foreach (var deletion in deletions)
             {
-                var productResult = GetTranformedItemForProduct(deletion, productsByCode);
+                var productResult = GetTransformedItemForProduct(deletion, productsByCode);
                 if (productResult != null)
                 {
                     yield return productResult;

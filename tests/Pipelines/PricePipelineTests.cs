@@ -72,7 +72,7 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
         {
             _site.Stage(StagingType.PriceSet, Set("v1", false, P("AllCustomers", "", 10, "USD"), P("PriceGroup", "VIP", 8, "USD")));
             _site.Stage(StagingType.PriceSet, Set("v2", false, P("PriceGroup", "VIP", 9, "USD")));
-            _site.Stage(StagingType.PriceDeletion, new PriceDeletetionDto { VariationCode = "v1", PriceCode = "VIP" }, 2);
+            _site.Stage(StagingType.PriceDeletion, new PriceDeletionDto { VariationCode = "v1", PriceCode = "VIP" }, 2);
             Run();
 
             Assert.Equal(new[] { ":10 USD" }, Prices("v1").Select(Text));
@@ -86,8 +86,8 @@ namespace Prinerio.Storefront.Connector.Tests.Pipelines
             _site.Stage(StagingType.PriceSet, Set("v1", true, P("AllCustomers", "", 11, "USD")), 2);
             _site.Stage(StagingType.PriceSet, Set("nope", false, P("AllCustomers", "", 1, "USD")), 2);
             _site.Stage(StagingType.PriceSet, "{\"ProductCode\":\"p1\",\"VariationCode\":\"v9\",\"Prices\":[" + P("AllCustomers", "", 20, "USD") + "]}", 2);
-            _site.Stage(StagingType.PriceDeletion, new PriceDeletetionDto { VariationCode = "nope", PriceCode = "VIP" }, 2);
-            _site.Stage(StagingType.PriceDeletion, new PriceDeletetionDto { VariationCode = "v1", PriceCode = "none" }, 2);
+            _site.Stage(StagingType.PriceDeletion, new PriceDeletionDto { VariationCode = "nope", PriceCode = "VIP" }, 2);
+            _site.Stage(StagingType.PriceDeletion, new PriceDeletionDto { VariationCode = "v1", PriceCode = "none" }, 2);
             Run();
 
             Assert.Equal(new[] { ":11 USD", "VIP:8 USD" }, Prices("v1").Select(Text));

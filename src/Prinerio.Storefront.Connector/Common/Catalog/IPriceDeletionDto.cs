@@ -1,6 +1,6 @@
 namespace Prinerio.Storefront.Connector.Common.Catalog
 {
-    public interface IPriceDeletetionDto
+    public interface IPriceDeletionDto
     {
         string ProductCode { get; }
 

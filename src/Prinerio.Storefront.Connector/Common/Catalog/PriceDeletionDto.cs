@@ -1,6 +1,6 @@
 namespace Prinerio.Storefront.Connector.Common.Catalog
 {
-    public class PriceDeletetionDto : IPriceDeletetionDto
+    public class PriceDeletionDto : IPriceDeletionDto
     {
         public string ProductCode { get; set; }
 
