@@ -7,12 +7,12 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 {
     public partial class CatalogTransformer<TStoreDto, TCatalogContent>
     {
-        private TransformedItem<TStoreDto, TCatalogContent> TransformItem(Dictionary<string, TCatalogContent> nodes, TStoreDto store, ContentReference rootLink)
+        private TransformedItem<TStoreDto, TCatalogContent> TransformItem(Dictionary<string, TCatalogContent> catalogsByName, TStoreDto store, ContentReference rootLink)
         {
             var name = _catalogCodeResolver.ResolveCode(store.StoreId);
 
             TCatalogContent catalog;
-            if (nodes.TryGetValue(name, out var existing))
+            if (catalogsByName.TryGetValue(name, out var existing))
             {
                 catalog = (TCatalogContent)existing.CreateWritableClone();
             }

@@ -72,10 +72,10 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 return _referenceConverter.GetRootLink();
             });
 
-            var nodes = profilingItem.Monitor(() =>
+            var catalogsByName = profilingItem.Monitor(() =>
                 _contentRepository.GetChildren<TCatalogContent>(rootLink, _languageSelector.Language).ToDictionary(x => x.Name, StringComparer.OrdinalIgnoreCase));
 
-            return items.Select(store => profilingItem.MonitorStep(() => TransformItem(nodes, store, rootLink)));
+            return items.Select(store => profilingItem.MonitorStep(() => TransformItem(catalogsByName, store, rootLink)));
         }
     }
 }

@@ -50,9 +50,9 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         public IEnumerable<T> LoadAll(ILanguageSelector languageSelector, SortOrder sortOrder)
         {
-            var nodeLinks = _referenceConverter.GetRootLink();
+            var rootLink = _referenceConverter.GetRootLink();
 
-            var catalog = _contentLoader.GetChildren<CatalogContent>(nodeLinks, languageSelector.Language)
+            var catalog = _contentLoader.GetChildren<CatalogContent>(rootLink, languageSelector.Language)
                 .FirstOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)));
             if (catalog == null)
             {

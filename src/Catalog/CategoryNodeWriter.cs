@@ -158,9 +158,9 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         private void Initialize()
         {
-            var catalogReference = _referenceConverter.GetRootLink();
-            var catalogLanguage = _languageSelectorFactory.Create(_languageInformation.DefaultLanguage);
-            _catalog = _contentRepository.GetChildren<CatalogContent>(catalogReference, catalogLanguage.Language)
+            var rootLink = _referenceConverter.GetRootLink();
+            var languageSelector = _languageSelectorFactory.Create(_languageInformation.DefaultLanguage);
+            _catalog = _contentRepository.GetChildren<CatalogContent>(rootLink, languageSelector.Language)
                 .FirstOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)))
                        ?? throw new Exception($"Category node writer failed, missing catalog {_channelConfiguration.StoreId}.");
         }

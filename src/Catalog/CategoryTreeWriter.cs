@@ -78,7 +78,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 IReadOnlyCollection<CategoryToSave<TCategory>> nodes = transformedItem.Target;
                 var categoryLinks = new Dictionary<string, ContentReference>();
 
-                void WriteCategoryTree(CategoryToSave<TCategory> categoryToSave)
+                void WriteCategory(CategoryToSave<TCategory> categoryToSave)
                 {
                     TCategory node = categoryToSave.Node;
                     SetParent(categoryLinks, categoryToSave, node);
@@ -90,7 +90,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
                 foreach (CategoryToSave<TCategory> categoryToSave in nodes)
                 {
-                    profilingItem.MonitorStep(() => WriteCategoryTree(categoryToSave));
+                    profilingItem.MonitorStep(() => WriteCategory(categoryToSave));
                 }
 
                 yield return transformedItem;
@@ -123,10 +123,10 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
         
         private void Initialize()
         {
-            ContentReference catalogs = _referenceConverter.GetRootLink();
+            ContentReference rootLink = _referenceConverter.GetRootLink();
             LanguageSelector languageSelector = _languageSelectorFactory.Create(_languageInformation.DefaultLanguage);
 
-            _catalog = _contentRepository.GetChildren<CatalogContent>(catalogs, languageSelector.Language)
+            _catalog = _contentRepository.GetChildren<CatalogContent>(rootLink, languageSelector.Language)
                 .FirstOrDefault(x => x.Name.Equals(_catalogCodeResolver.ResolveCode(_channelConfiguration.StoreId)))
                 ?? throw new Exception($"Category tree writer failed, missing catalog {_channelConfiguration.StoreId}.");
         }

@@ -73,8 +73,8 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 {
                     yield return _profilingItem.MonitorStep(() =>
                     {
-                        var movedMediaDto = new MediaToDelete<TEntry>(media, entryToMediaItems.Key);
-                        var resultItem = new TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>(movedMediaDto);
+                        var mediaToDelete = new MediaToDelete<TEntry>(media, entryToMediaItems.Key);
+                        var resultItem = new TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>(mediaToDelete);
 
                         return resultItem;
                     });

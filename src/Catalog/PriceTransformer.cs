@@ -101,11 +101,11 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         private IDictionary<string, ContentReference> GetContentReferences(IReadOnlyCollection<TPriceSetDto> prices)
         {
-            var productIds = prices.Select(_productCodeResolver.ResolveProductCode);
+            var productCodes = prices.Select(_productCodeResolver.ResolveProductCode);
             var variationCodes = prices.Select(_variationCodeResolver.ResolveVariationCode);
-            var allIds = productIds.Concat(variationCodes).Distinct();
+            var allCodes = productCodes.Concat(variationCodes).Distinct();
 
-            return _referenceConverter.GetContentLinks(allIds);
+            return _referenceConverter.GetContentLinks(allCodes);
         }
 
         protected virtual bool IsPriceRuleMatching(IPriceDetailValue existingPrice, IPriceDetailValue newPrice)

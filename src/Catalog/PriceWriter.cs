@@ -57,16 +57,16 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
         private void WritePrice(TransformedItem<TPriceSetDto, PricesToSave> prices)
         {
-            var priceToSave = prices.Target.PricesToAdd.Concat(prices.Target.PricesToUpdate).ToList();
+            var pricesToSave = prices.Target.PricesToAdd.Concat(prices.Target.PricesToUpdate).ToList();
 
             if (prices.Target.PricesToDelete.Any())
             {
                 DeletePrices(prices.Target.PricesToDelete);
             }
 
-            if (priceToSave.Any())
+            if (pricesToSave.Any())
             {
-                SavePrices(priceToSave);
+                SavePrices(pricesToSave);
             }
         }
 

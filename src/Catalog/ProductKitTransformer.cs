@@ -91,15 +91,15 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 				foreach(var recordId in productKitGroup.RecordIds)
 				{
 					var contentReference = recordIdContentReferenceDic[recordId];
-					var productkit = options.FirstOrDefault(x => x.ContentLink.CompareToIgnoreWorkID(contentReference));
-					if(productkit == null)
+					var option = options.FirstOrDefault(x => x.ContentLink.CompareToIgnoreWorkID(contentReference));
+					if(option == null)
 					{
 						throw new InvalidOperationException($"Variation {recordId} was missing when we tried to link it to Product Bundle {bundle.Code}");
 					}
 					productKitOptions.Add(new BundleEntry
 					{
 						GroupName = productKitGroup.GroupName,
-						Child = productkit.ContentLink
+						Child = option.ContentLink
 					});
 				}
 			}

@@ -81,9 +81,9 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 				relation.Child = productKitLink;
 			}
 
-			foreach (var productKit in productKitToSave.BundleEntries)
+			foreach (var bundleEntry in productKitToSave.BundleEntries)
 			{
-				productKit.Parent = productKitLink;
+				bundleEntry.Parent = productKitLink;
 			}
 		}
 

@@ -16,12 +16,12 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
     {
         private readonly IVariationCodeResolver _variationResolver;
         private readonly IVariationNameFormatter _variationNameFormatter;
-        private readonly ILanguageInformation _language;
+        private readonly ILanguageInformation _languageInformation;
 
         public VariationNamePatcher(
             IVariationCodeResolver variationResolver,
             IVariationNameFormatter variationNameFormatter,
-            ILanguageInformation language)
+            ILanguageInformation languageInformation)
         {
             if (variationResolver == null)
             {
@@ -35,7 +35,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
             _variationResolver = variationResolver;
             _variationNameFormatter = variationNameFormatter;
-            _language = language;
+            _languageInformation = languageInformation;
         }
 
         public IEnumerable<TransformedItem<TProductDto, ProductToSave<TProduct, TVariation>>> Patch(
@@ -61,7 +61,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                             continue;
                         }
 
-                        var variationName = _variationNameFormatter.FormatVariationName(variationDto, item.Source, _language.DefaultLanguage);
+                        var variationName = _variationNameFormatter.FormatVariationName(variationDto, item.Source, _languageInformation.DefaultLanguage);
                         variation.DisplayName = variationName;
                     }
 
