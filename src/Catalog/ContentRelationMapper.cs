@@ -21,15 +21,10 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 
 		public static RelationsWrapper GetRelations(IEnumerable<Relation> oldRelations, IEnumerable<ContentReference> contentLinks, ContentReference parent, Func<T, T, bool> comparer)
 		{
-			var relations = contentLinks.Select(v =>
+			var relations = contentLinks.Select(v => new T
 			{
-				var relation = new T
-				{
-					Parent = parent,
-					Child = v
-				};
-
-				return relation;
+				Parent = parent,
+				Child = v
 			}).ToArray();
 
 			return GetRelations(oldRelations, relations, comparer);

@@ -9,13 +9,12 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 	{
 		public MediaAndFile(TMedia media, FileInformation fileInformation, string assetType, string groupName, string identifier, int? sortOrder)
 		{
-			var mediaCopy = media;
 			if (media == null)
 			{
 				throw new ArgumentNullException(nameof(media));
 			}
 
-			Media = mediaCopy;
+			Media = media;
 			FileInformation = fileInformation;
 			AssetType = assetType ?? string.Empty;
 			GroupName = groupName ?? string.Empty;

@@ -74,9 +74,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                     yield return _profilingItem.MonitorStep(() =>
                     {
                         var mediaToDelete = new MediaToDelete<TEntry>(media, entryToMediaItems.Key);
-                        var resultItem = new TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>(mediaToDelete);
-
-                        return resultItem;
+                        return new TransformedItem<TMediaDeletion, MediaToDelete<TEntry>>(mediaToDelete);
                     });
                 }
             }

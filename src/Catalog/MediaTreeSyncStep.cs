@@ -31,8 +31,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
         public void Execute(ImportContext context,
             IRuntimeProfilingItem profilingItem)
         {
-            LanguageSelector languageSelector = this._languageSelectorFactory.Create(context.Language);
-            this._mediaHierarchyService.SynchronizeMediaTree(languageSelector);
+            this._mediaHierarchyService.SynchronizeMediaTree(this._languageSelectorFactory.Create(context.Language));
         }
     }
 }

@@ -184,12 +184,9 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 return new List<IPriceDetailValue>();
             }
 
-            var pricesToDelete =
-                existingPrices
-                    .Where(existingPrice => newPrices.FirstOrDefault(newPrice => IsPriceRuleMatching(existingPrice, newPrice)) == null)
-                    .ToList();
-
-            return pricesToDelete;
+            return existingPrices
+                .Where(existingPrice => newPrices.FirstOrDefault(newPrice => IsPriceRuleMatching(existingPrice, newPrice)) == null)
+                .ToList();
         }
 
         protected virtual IEnumerable<IPriceDetailValue> CreatePriceDetailValues(

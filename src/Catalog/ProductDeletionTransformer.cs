@@ -97,8 +97,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
         private IEnumerable<TProduct> LoadAllProducts(Dictionary<ContentReference, List<ContentReference>> productsToDeleteBasedOnVariations)
         {
             var productReferences = productsToDeleteBasedOnVariations.SelectMany(x => x.Value);
-            var products = _contentRepository.GetItems(productReferences, _languageSelector.Language).OfType<TProduct>();
-            return products;
+            return _contentRepository.GetItems(productReferences, _languageSelector.Language).OfType<TProduct>();
         }
 
         private List<ContentReference> GetContentReferences(IEnumerable<TProductDeletionDto> deletions)

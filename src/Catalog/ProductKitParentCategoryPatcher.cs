@@ -45,8 +45,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 					categories.Add(primaryCategory.ContentLink);
 				}
 				productKit.ParentLink = primaryCategory.ContentLink;
-				var categoryRelations = CreateRelations(categories, productKit.ContentLink, primaryCategory);
-				item.Target.CategoryRelations = categoryRelations;
+				item.Target.CategoryRelations = CreateRelations(categories, productKit.ContentLink, primaryCategory);
 				return item;
 			}));
 		}

@@ -66,8 +66,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
 					}
 
 					product.ParentLink = primaryCategory.ContentLink;
-					var productCategoryRelations = CreateRelations(categories, product.ContentLink, primaryCategory);
-					item.Target.ProductCategoryRelations = productCategoryRelations;
+					item.Target.ProductCategoryRelations = CreateRelations(categories, product.ContentLink, primaryCategory);
 
 					var variationCategoryRelations = new Dictionary<string, IReadOnlyCollection<NodeEntryRelation>>();
 

@@ -111,8 +111,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                 .Cast<TVariation>()
                 .ToDictionary(x => x.Code, StringComparer.OrdinalIgnoreCase);
 
-            var result = variations.Select(variation => TransformVariation(sourceProduct, variation, existingVariations, context)).ToArray();
-            return result;
+            return variations.Select(variation => TransformVariation(sourceProduct, variation, existingVariations, context)).ToArray();
         }
 
         private TVariation TransformVariation(TProductDto sourceProduct, IVariationDto sourceVariation, IDictionary<string, TVariation> existingVariations, ImportContext context)

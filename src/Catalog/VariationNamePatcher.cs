@@ -61,8 +61,7 @@ namespace Prinerio.Storefront.Connector.Epi.Catalog
                             continue;
                         }
 
-                        var variationName = _variationNameFormatter.FormatVariationName(variationDto, item.Source, _languageInformation.DefaultLanguage);
-                        variation.DisplayName = variationName;
+                        variation.DisplayName = _variationNameFormatter.FormatVariationName(variationDto, item.Source, _languageInformation.DefaultLanguage);
                     }
 
                     return item;
