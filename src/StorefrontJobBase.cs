@@ -9,11 +9,11 @@ using EPiServer.ServiceLocation;
 using EPiServer.Web;
 using log4net;
 using StructureMap;
-using EPiScheduledJobBase = EPiServer.Scheduler.ScheduledJobBase;
+using EPiServer.Scheduler;
 
 namespace Prinerio.Storefront.Connector.Epi
 {
-    public abstract class StorefrontJobBase : EPiScheduledJobBase
+    public abstract class StorefrontJobBase : ScheduledJobBase
     {
         private const int MaxHtmlReportLength = 2000;
 

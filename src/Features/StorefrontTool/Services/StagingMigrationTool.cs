@@ -78,8 +78,8 @@ namespace Prinerio.Storefront.Connector.Epi.Features.StorefrontTool.Services
             var result = new ActivityResult();
             try
             {
-                var actionResult = activity();
-                result.Message = string.IsNullOrEmpty(actionResult) ? "Success" : actionResult;
+                var message = activity();
+                result.Message = string.IsNullOrEmpty(message) ? "Success" : message;
             }
             catch (Exception e)
             {

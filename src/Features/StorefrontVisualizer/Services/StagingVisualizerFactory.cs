@@ -156,14 +156,12 @@ END",
                 new { group, set },
                 commandTimeout: _databaseStagingSettings.CommandTimeout);
 
-                var setViewModel = new SetViewModel
+                return new SetViewModel
                 {
                     Group = group,
                     Set = set,
                     Records = setRecordViewModels
                 };
-
-                return setViewModel;
             }
         }
 
